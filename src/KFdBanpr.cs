@@ -76,25 +76,15 @@ namespace KFdBanprBD
             }
             catch (CommunicationException ex)
             {
+                // The server may already have applied the delta, so it is not sent again: the
+                // channel is rebuilt and the caller gets the inactivity text.
                 InicializaServer();
-
-                Object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-
-                Object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -307,8 +297,8 @@ namespace KFdBanprBD
             Set_Appserver(g_valueA, g_valueB);
 
             // A result of 1 is treated as a failed login and its error text is raised to the COM
-            // caller. ProgramLogin itself turns communication failures and timeouts into a 0
-            // result, so a second connection loss here does not throw.
+            // caller. ProgramLogin itself turns communication failures and timeouts into a 1
+            // result, so a second connection loss here throws that failure's text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                  throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -327,8 +317,10 @@ namespace KFdBanprBD
             g_valueA = valueA;
             g_valueB = valueB;
             
-            // Each call replaces the channel, so every later call, including the retries in the
-            // catch blocks, uses the most recent endpoint values.
+            // Each call aborts and replaces the channel, so every later call, including the retries
+            // in the catch blocks, uses the most recent endpoint values.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKFdBanprWCF>(valueA, valueB).Channel;
         }
 
@@ -354,13 +346,13 @@ namespace KFdBanprBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -555,21 +547,14 @@ namespace KFdBanprBD
             }
             catch (CommunicationException ex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                Object[] aData = (Object[])pDataIN;
-                Object[] aDataOut;
-                int RetVal = com.EjecutarSQL(aData, out aDataOut, out pStError);
-                pDataOUT = aDataOut;
-                return RetVal;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                Object[] aData = (Object[])pDataIN;
-                Object[] aDataOut;
-                int RetVal = com.EjecutarSQL(aData, out aDataOut, out pStError);
-                pDataOUT = aDataOut;
-                return RetVal;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

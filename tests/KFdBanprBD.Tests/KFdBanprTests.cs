@@ -178,6 +178,11 @@ public class KFdBanprTests : IClassFixture<Servidor>
             Assert.Equal("", cliente.AS_GetRecords("RMT", -1, out filas, 0, null, ref parametros, ref ownerData));
             propio.Dispose();
             propio.Iniciar();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "INSERT INTO RMT VALUES (1)" }, out dataOut, out error)).Message);
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT * FROM RMT" }, out dataOut, out error));
+            propio.Dispose();
+            propio.Iniciar();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("RMT", "1", -1, out filas, ref ownerData)).Message);
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT * FROM RMT" }, out dataOut, out error));
             propio.Dispose();
             propio.Iniciar();
