@@ -405,8 +405,7 @@ namespace KFdBanprBD
         {
             try
             {
-                DateTime dtRet = com.BuscarFechaServidor();
-                return dtRet;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -484,8 +483,7 @@ namespace KFdBanprBD
             try
             {
                 Object[] aData = (Object[])pDataIN;
-                int RetVal = com.GenerarRMT(aData);
-                return RetVal;
+                return com.GenerarRMT(aData);
             }
             catch (FaultException ex)
             {
