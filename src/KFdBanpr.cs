@@ -109,7 +109,7 @@ namespace KFdBanprBD
 
             object[] aParams;
 
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 aParams = (object[])Params;
             else
             {
